@@ -1,4 +1,3 @@
-using AlveRen.IO;
 using AlveRen.Sql;
 using Newtonsoft.Json;
 using System;

@@ -1,6 +1,4 @@
-using AlveRen;
 using AlveRen.Extensions;
-using AlveRen.IO;
 using AlveRen.Sql;
 
 using System;
@@ -61,10 +59,9 @@ namespace MilkRoadModel
 
             if (!futuros) fi = FechaActual;
 
-            // Strict comparison: the loop stops before FechaInicio, so day 1 or day 16 at midnight
-            // is never listed. When futuros is false, today's time is after midnight, so the first
-            // day is still reached.
-            while (fi > FechaInicio)
+            // Compared by date, so the first day of the half-month is listed too, whether fi
+            // starts at midnight of the period end or at today's time.
+            while (fi.Date >= FechaInicio)
             {
                 bool Continue = true;
                 // Once the cap is hit the loop still runs to the period start; it only stops

@@ -2,7 +2,6 @@ using AlveRen.Sql;
 using AlveRen.Web;
 using Newtonsoft.Json;
 using System;
-using System.Data.SqlClient;
 
 namespace MilkRoadModel
 {

@@ -3,7 +3,6 @@ using AlveRen.Sql;
 using AlveRen.Web;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 
 namespace MilkRoadModel
 {

@@ -1,7 +1,6 @@
 using AlveRen.Sql;
 using AlveRen.Web;
 using Newtonsoft.Json;
-using System.Data.SqlClient;
 
 namespace MilkRoadModel
 {

@@ -3,7 +3,6 @@ using AlveRen.Sql;
 using AlveRen.Web;
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.Linq;
 
 namespace MilkRoadModel

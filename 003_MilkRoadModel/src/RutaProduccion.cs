@@ -1,5 +1,3 @@
-using AlveRen;
-using AlveRen.IO;
 using AlveRen.Sql;
 
 using System;
