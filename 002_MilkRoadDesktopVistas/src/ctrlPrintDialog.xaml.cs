@@ -1,5 +1,4 @@
 using AlveRen.WPF;
-using MilkRoadModel.Financial;
 using Newtonsoft.Json;
 using System;
 using System.Printing;

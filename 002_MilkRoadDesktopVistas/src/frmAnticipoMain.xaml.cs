@@ -146,11 +146,11 @@ namespace MilkRoadDesktop.Vistas
 
             switch (comando.TipoRespuesta)
             {
-                case TipoRespuesta.CONFIRMACION:
+                case TipoRespuesta.Exito:
                     Mensaje.Show("Anticipo cancelado.");
                     await CargarAnticipos();
                     break;
-                case TipoRespuesta.ERROR_INTERNO:
+                case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(comando.Error, "Error Interno");
                     break;
             }

@@ -172,7 +172,7 @@ namespace MilkRoadDesktop.Vistas {
             }
 
             if (AnticipoActual != null) {
-                cbxBeneficiario.SelectedValue = AnticipoActual.Valor;
+                cbxBeneficiario.SelectedValue = AnticipoActual.Valor.ToString();
             }
         }
 
@@ -379,7 +379,7 @@ namespace MilkRoadDesktop.Vistas {
 
             // 1. Validaciones del modelo.
             Comando respuestaVal = anticipo.Verificar();
-            if (respuestaVal.TipoRespuesta != TipoRespuesta.Ok) {
+            if (respuestaVal.TipoRespuesta != TipoRespuesta.Exito) {
                 Mensaje.Show(respuestaVal.Error, "Datos Inválidos");
                 return;
             }
@@ -417,14 +417,14 @@ namespace MilkRoadDesktop.Vistas {
             Loading.RemoveCargando(this);
 
             switch (respuesta.TipoRespuesta) {
-                case TipoRespuesta.Ok:
+                case TipoRespuesta.Exito:
                     Mensaje.Show("Anticipo registrado correctamente.");
                     Wind.Close(AnticipoActual, this);
                     break;
-                case TipoRespuesta.Error:
+                case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(respuesta.Error, "Error Interno");
                     break;
-                case TipoRespuesta.Aviso:
+                case TipoRespuesta.DatosInvalidos:
                     Mensaje.Show(respuesta.Error, "Datos Inválidos");
                     break;
             }

@@ -32,12 +32,12 @@ namespace MilkRoadDesktop.Vistas
             Loading.SetCargando(this, "Cargando...");
             var periodosAnt = await Task.Run(() =>
             {
-                return Periodo.GetPeriodosPorAño(DateTime.Now.Year-1, TipoPeriodo.BiMensual);
+                return Periodo.GetPeriodosPorAño(DateTime.Now.Year-1, TipoPeriodo.Quincena);
             });
 
             var periodos = await Task.Run(() =>
             {
-                return Periodo.GetPeriodosPorAño(DateTime.Now.Year, TipoPeriodo.BiMensual);
+                return Periodo.GetPeriodosPorAño(DateTime.Now.Year, TipoPeriodo.Quincena);
             });
 
             // Needs at least two previous-year periods, otherwise indexing throws; insert order

@@ -92,9 +92,9 @@ namespace MilkRoadDesktop.Vistas
                         Consultas.GetTransportadores());
 
                     var periodos = await Task.Run(() =>
-                        Periodo.GetPeriodosPorAño(DateTime.Now.Year, TipoPeriodo.PERMIT));
+                        Periodo.GetPeriodosPorAño(DateTime.Now.Year, TipoPeriodo.Quincena));
                     var periodosAnterior = await Task.Run(() =>
-                        Periodo.GetPeriodosPorAño(DateTime.Now.Year - 1, TipoPeriodo.PERMIT));
+                        Periodo.GetPeriodosPorAño(DateTime.Now.Year - 1, TipoPeriodo.Quincena));
                     // This assumes the previous year returns at least two periods; otherwise the
                     // index throws and the catch below reports it. Their place in the list does
                     // not matter, because the list is re-sorted on the next line.
@@ -420,7 +420,7 @@ namespace MilkRoadDesktop.Vistas
                 case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(result.Error, "Error Interno");
                     break;
-                case TipoRespuesta.ErrorUsuario:
+                case TipoRespuesta.DatosInvalidos:
                     Mensaje.Show(result.Error, "Datos Inválidos");
                     break;
             }

@@ -115,16 +115,16 @@ namespace MilkRoadDesktop.Vistas
 
             switch (cmd.TipoRespuesta)
             {
-                case TipoRespuesta.Exitosa:
+                case TipoRespuesta.Exito:
                     Mensaje.Show("Datos Guardados.");
                     // The saved list goes back to the caller. On an error or invalid-data
                     // response, the form stays open so the user can correct it.
                     Wind.Close(ListaParametrosActual, this);
                     break;
-                case TipoRespuesta.Error:
+                case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(cmd.Error, "Error Interno");
                     break;
-                case TipoRespuesta.Instrucciones:
+                case TipoRespuesta.DatosInvalidos:
                     Mensaje.Show(cmd.Error, "Datos Inválidos");
                     break;
             }

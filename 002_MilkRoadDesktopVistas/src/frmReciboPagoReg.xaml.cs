@@ -192,7 +192,7 @@ namespace MilkRoadDesktop.Vistas
                 Loading.RemoveCargando(this);
                 switch (cmd.TipoRespuesta)
                 {
-                    case TipoRespuesta.Satisfactoria:
+                    case TipoRespuesta.Exito:
                         Mensaje.Show("Datos Guardados.");
                         Loading.SetCargando(this, "Cargando...");
                         // The reload picks up fields filled in by the save. The first match is
@@ -207,10 +207,10 @@ namespace MilkRoadDesktop.Vistas
                         // Printing comes after the reload so the printout shows the saved receipt.
                         Imprimir();
                         break;
-                    case TipoRespuesta.ErrorGeneral:
+                    case TipoRespuesta.ErrorInterno:
                         Mensaje.Show(cmd.Error, "Error Interno");
                         break;
-                    case TipoRespuesta.ErrorDatos:
+                    case TipoRespuesta.DatosInvalidos:
                         Mensaje.Show(cmd.Error, "Datos Inválidos");
                         break;
                 }
@@ -233,7 +233,7 @@ namespace MilkRoadDesktop.Vistas
             Loading.RemoveCargando(this);
             switch (cmd.TipoRespuesta)
             {
-                case TipoRespuesta.Satisfactoria:
+                case TipoRespuesta.Exito:
                     Mensaje.Show("Datos Guardados.");
                     Loading.SetCargando(this, "Cargando...");
                     var ListaRecibo = await Task.Run(() => Servicios.Consultas.GetReciboPorCodigo(ReciboPagoActual.CodigoRecibo));
@@ -244,10 +244,10 @@ namespace MilkRoadDesktop.Vistas
                     Loading.RemoveCargando(this);
                     await CargarRecibo();
                     break;
-                case TipoRespuesta.ErrorGeneral:
+                case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(cmd.Error, "Error Interno");
                     break;
-                case TipoRespuesta.ErrorDatos:
+                case TipoRespuesta.DatosInvalidos:
                     Mensaje.Show(cmd.Error, "Datos Inválidos");
                     break;
             }
@@ -259,7 +259,7 @@ namespace MilkRoadDesktop.Vistas
         }
         private void Imprimir()
         {
-            Wind.Show(new ctrlPrintDialog() { ReciboPagoActual = ReciboPagoActual }, "Seleccione una opcion", this, 190, 450, ShowMax: false, minimizado: false);
+            Wind.Show(new ctrlPrintDialog() { ReciboPagoActual = ReciboPagoActual }, "Seleccione una opcion", this, 190, 450, maximizado: false);
         }
         private async void BtnCambiarPrecio_Click(object sender, RoutedEventArgs e)
         {

@@ -349,7 +349,7 @@ namespace MilkRoadDesktop.Vistas
 
             // Reloads only on success, so the label moves from the gray default to the saved
             // transporter.
-            if (comando.TipoRespuesta == TipoRespuesta.Satisfactoria)
+            if (comando.TipoRespuesta == TipoRespuesta.Exito)
                 CargarProveedores();
             else
                 Mensaje.Show(comando.Error, "Error al guardar");

@@ -86,10 +86,10 @@ public partial class frmRutaProduccionReg : UserControl
                 Mensaje.Show("Datos Guardados.");
                 Wind.Close(RutaProduccionActual, this);
                 break;
-            case TipoRespuesta.Error:
+            case TipoRespuesta.ErrorInterno:
                 Mensaje.Show(respuesta.Error, "Error Interno");
                 break;
-            case TipoRespuesta.ErrorDatos:
+            case TipoRespuesta.DatosInvalidos:
                 Mensaje.Show(respuesta.Error, "Datos Inválidos");
                 break;
         }

@@ -119,13 +119,13 @@ namespace MilkRoadDesktop.Vistas
             Loading.SetCargando(this, "Guardando...", null);
             var res = await Task.Run(() => BusinessService.Guardar(transportador));
 
-            if (res.TipoRespuesta == AlveRen.Sql.TipoRespuesta.Ok && string.IsNullOrWhiteSpace(transportador.Id))
+            if (res.TipoRespuesta == AlveRen.Sql.TipoRespuesta.Exito && string.IsNullOrWhiteSpace(transportador.Id))
             {
                 var users = await Task.Run(() => Consultas.GetTransportadorPorDocumento(documento));
                 if (users.Count > 0) transportador = users[0];
             }
 
-            if (res.TipoRespuesta == AlveRen.Sql.TipoRespuesta.Ok)
+            if (res.TipoRespuesta == AlveRen.Sql.TipoRespuesta.Exito)
             {
                 //Asignar las rutas que ahora están seleccionadas
                 foreach (Ruta ruta in TodasRutas.Where(r => r.Seleccionado))
@@ -145,14 +145,14 @@ namespace MilkRoadDesktop.Vistas
 
             switch (res.TipoRespuesta)
             {
-                case AlveRen.Sql.TipoRespuesta.Ok:
+                case AlveRen.Sql.TipoRespuesta.Exito:
                     Mensaje.Show("Transportador guardado correctamente.");
                     Wind.Close(transportador, this);
                     break;
-                case AlveRen.Sql.TipoRespuesta.Warning:
+                case AlveRen.Sql.TipoRespuesta.ErrorInterno:
                     Mensaje.Show(res.Error, "Error Interno");
                     break;
-                case AlveRen.Sql.TipoRespuesta.Information:
+                case AlveRen.Sql.TipoRespuesta.DatosInvalidos:
                     Mensaje.Show(res.Error, "Datos Inválidos");
                     break;
             }

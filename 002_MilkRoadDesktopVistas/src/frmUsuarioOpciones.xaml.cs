@@ -50,10 +50,10 @@ namespace MilkRoadDesktop.Vistas
 
                                     Sesion.CerrarSesion();
                                     break;
-                                case TipoRespuesta.Error:
+                                case TipoRespuesta.ErrorInterno:
                                     Mensaje.Show(respuesta.Error, "Error Interno");
                                     break;
-                                case TipoRespuesta.ErrorDatos:
+                                case TipoRespuesta.DatosInvalidos:
                                     Mensaje.Show(respuesta.Error, "Datos Inválidos");
                                     break;
                             }

@@ -29,13 +29,13 @@ namespace MilkRoadDesktop.Vistas
             // The two queries run one after the other on a worker thread so the UI stays
             // responsive while loading.
             var rutas = await Task.Run(() => Consultas.GetRutas());
-            var periodos = await Task.Run(() => Periodo.GetPeriodosPorAño(DateTime.Now.Year, TipoPeriodo.CREACION));
+            var periodos = await Task.Run(() => Periodo.GetPeriodosPorAño(DateTime.Now.Year, TipoPeriodo.Quincena));
 
             // Only in January, the first period returned for the previous year is added at the top
             // of the list.
             if (DateTime.Now.Month == 1)
             {
-                var periodosAñoAnterior = await Task.Run(() => Periodo.GetPeriodosPorAño(DateTime.Now.Year - 1, TipoPeriodo.CREACION));
+                var periodosAñoAnterior = await Task.Run(() => Periodo.GetPeriodosPorAño(DateTime.Now.Year - 1, TipoPeriodo.Quincena));
                 if (periodosAñoAnterior.Count > 0)
                 {
                     periodos.Insert(0, periodosAñoAnterior[0]);
@@ -164,15 +164,15 @@ namespace MilkRoadDesktop.Vistas
 
             switch (comando.TipoRespuesta)
             {
-                case TipoRespuesta.CONFIRMACION:
+                case TipoRespuesta.Exito:
                     Mensaje.Show("Datos Guardados.");
                     // Reloading picks up the stored values and the current lock state.
                     await CargarValores();
                     break;
-                case TipoRespuesta.ERROR_INTERNO:
+                case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(comando.Error, "Error Interno");
                     break;
-                case TipoRespuesta.DATOS_INVALIDOS:
+                case TipoRespuesta.DatosInvalidos:
                     Mensaje.Show(comando.Error, "Datos Inválidos");
                     break;
             }

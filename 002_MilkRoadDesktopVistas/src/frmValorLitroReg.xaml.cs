@@ -67,10 +67,10 @@ namespace MilkRoadDesktop.Vistas
                     Mensaje.Show("Datos Guardados.");
                     Wind.Close(ValorLitroActual, this);
                     break;
-                case TipoRespuesta.Error:
+                case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(respuesta.Error, "Error Interno");
                     break;
-                case TipoRespuesta.ErrorDatos:
+                case TipoRespuesta.DatosInvalidos:
                     Mensaje.Show(respuesta.Error, "Datos Inválidos");
                     break;
             }

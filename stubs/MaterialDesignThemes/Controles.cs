@@ -70,9 +70,10 @@ namespace MaterialDesignThemes.Wpf
 
     public enum PackIconKind
     {
-        AlertCircle, AlertCircleOutline, CheckCircle, Delete, MinusCircleOutline, Pencil,
+        Account, AccountKey, AlertCircle, AlertCircleOutline, Cash, CashMultiple, CashPlus, CheckCircle, Cog,
+        CurrencyUsd, Delete, FileDocument, MinusCircleOutline, Pencil,
         SignalCellular1, SignalCellular2, SignalCellular3, SignalCellularOutline, WifiOff,
-        WindowClose, WindowMaximize, WindowMinimize
+        Truck, Water, WindowClose, WindowMaximize, WindowMinimize
     }
 
     /// <summary>Ícono: arte en blanco del tamaño pedido.</summary>
