@@ -49,11 +49,13 @@ namespace MaterialDesignThemes.Wpf
             {
                 this.texto = texto ?? "";
                 IsHitTestVisible = false;
+                elemento.IsVisibleChanged += (s, e) => InvalidateVisual();
             }
 
             protected override void OnRender(DrawingContext dibujo)
             {
                 var elemento = (Control)AdornedElement;
+                if (!elemento.IsVisible) return;
                 var formato = new FormattedText(texto, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight,
                     new Typeface(elemento.FontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal),
                     elemento.FontSize, Brushes.Gray, VisualTreeHelper.GetDpi(this).PixelsPerDip);

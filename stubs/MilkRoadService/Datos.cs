@@ -68,8 +68,8 @@ namespace MilkRoadService
             Regex.Replace(sql, @"\(\s*(SELECT\b.*?)\s+FOR\s+JSON\s+PATH\s*\)", "(SELECT json_agg(_j) FROM ($1) _j)",
                 RegexOptions.Singleline | RegexOptions.IgnoreCase);
 
-        /// <summary>Filas de la tabla que cumplen el filtro y, si se da, de esa entidad.</summary>
-        public JArray Listar(Type tabla, string filtro, string entidad = null, int nivel = 0)
+        /// <summary>Filas de la tabla que cumplen el filtro (con sus parámetros) y, si se da, de esa entidad.</summary>
+        public JArray Listar(Type tabla, string filtro, string entidad = null, int nivel = 0, params (string nombre, object valor)[] parametros)
         {
             var campos = Campos(tabla);
             var columnas = campos.Select(p => Campo(p).SubConsulta != null
@@ -84,6 +84,7 @@ namespace MilkRoadService
                 (condiciones.Count > 0 ? " WHERE " + string.Join(" AND ", condiciones) : "") + " ORDER BY " + tabla.Name + ".Id"))
             {
                 if (entidad != null) cmd.Parameters.AddWithValue("entidad", int.Parse(entidad));
+                foreach (var (nombre, valor) in parametros) cmd.Parameters.AddWithValue(nombre, valor);
                 using var lector = cmd.ExecuteReader();
                 while (lector.Read())
                 {
@@ -121,7 +122,7 @@ namespace MilkRoadService
             string llave = tabla.Name + ":" + id + ":" + nivel;
             if (!relacionados.TryGetValue(llave, out var objeto))
             {
-                objeto = (JObject)Listar(tabla, tabla.Name + ".Id = " + id, null, nivel).FirstOrDefault()
+                objeto = (JObject)Listar(tabla, tabla.Name + ".Id = @id", null, nivel, ("id", id)).FirstOrDefault()
                     ?? new JObject { ["Id"] = id.ToString() };
                 relacionados[llave] = objeto;
             }

@@ -126,19 +126,20 @@ namespace MilkRoadService
         {
             foreach (var descuento in (descuentos ?? new List<AnticipoDetalle>()).Where(d => d.ValorAplicado > 0).OrderBy(d => d.NumeroCuota))
             {
-                var cuota = Cuotas(datos, "AnticipoDetalle.Id = " + int.Parse(descuento.Id)).Single();
+                var cuota = Cuotas(datos, "AnticipoDetalle.Id = @id", ("id", int.Parse(descuento.Id))).Single();
+                var anticipo = ("anticipo", (object)int.Parse(cuota.Anticipo.Id));
                 datos.Guardar(new ReciboDescuento { Tipo = tipo, Valor = documento, AnticipoDetalle = cuota, ValorAplicado = descuento.ValorAplicado });
 
                 decimal resto = cuota.Valor - descuento.ValorAplicado;
                 if (resto > 0)
                 {
                     cuota.Valor = descuento.ValorAplicado;
-                    var siguiente = Cuotas(datos, $"Anticipo = {cuota.Anticipo.Id} AND Estado = 'PENDIENTE' AND Id <> {cuota.Id}")
+                    var siguiente = Cuotas(datos, "Anticipo = @anticipo AND Estado = 'PENDIENTE' AND Id <> @id", anticipo, ("id", int.Parse(cuota.Id)))
                         .OrderBy(c => c.NumeroCuota).FirstOrDefault()
                         ?? new AnticipoDetalle
                         {
                             Anticipo = cuota.Anticipo, ValorOriginal = 0, Estado = "PENDIENTE",
-                            NumeroCuota = Cuotas(datos, $"Anticipo = {cuota.Anticipo.Id}").Max(c => c.NumeroCuota) + 1
+                            NumeroCuota = Cuotas(datos, "Anticipo = @anticipo", anticipo).Max(c => c.NumeroCuota) + 1
                         };
                     siguiente.Valor += resto;
                     datos.Guardar(siguiente);
@@ -147,12 +148,12 @@ namespace MilkRoadService
                 cuota.FechaPago = fecha;
                 datos.Guardar(cuota);
 
-                if (Cuotas(datos, $"Anticipo = {cuota.Anticipo.Id} AND Estado = 'PENDIENTE'").Count == 0)
-                    datos.Escalar("UPDATE Anticipo SET Estado = 'PAGADO' WHERE Id = @id", ("id", int.Parse(cuota.Anticipo.Id)));
+                if (Cuotas(datos, "Anticipo = @anticipo AND Estado = 'PENDIENTE'", anticipo).Count == 0)
+                    datos.Escalar("UPDATE Anticipo SET Estado = 'PAGADO' WHERE Id = @anticipo", anticipo);
             }
         }
 
-        static List<AnticipoDetalle> Cuotas(Datos datos, string filtro) =>
-            datos.Listar(typeof(AnticipoDetalle), filtro).ToObject<List<AnticipoDetalle>>();
+        static List<AnticipoDetalle> Cuotas(Datos datos, string filtro, params (string nombre, object valor)[] parametros) =>
+            datos.Listar(typeof(AnticipoDetalle), filtro, null, 0, parametros).ToObject<List<AnticipoDetalle>>();
     }
 }
