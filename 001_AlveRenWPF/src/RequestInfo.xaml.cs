@@ -16,13 +16,10 @@ namespace AlveRen.WPF
             Decimal
         }
 
-        public TiposCampo TipoCampo { get; set; }
-
         public RequestInfo(string titulo, TiposCampo tipoCampo)
         {
             InitializeComponent();
             lbTitulo.Text = titulo;
-            TipoCampo = tipoCampo;
         }
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)

@@ -39,15 +39,10 @@ namespace AlveRen.Sql
             if (error != null) TipoRespuesta = TipoRespuesta.ErrorInterno;
         }
 
-        /// <summary>Agrega los mensajes y el error interno de otro comando.</summary>
+        /// <summary>Agrega los mensajes de otro comando.</summary>
         public void AnexarComando(Comando comando)
         {
             Validaciones.AddRange(comando.Validaciones);
-            if (comando.TipoRespuesta == TipoRespuesta.ErrorInterno)
-            {
-                TipoRespuesta = TipoRespuesta.ErrorInterno;
-                Error = comando.Error;
-            }
         }
     }
 }
