@@ -68,7 +68,7 @@ namespace MilkRoadModel
             valorLitrosTotal * PorcentajeFNG / 100m;
 
         public static decimal CalcularValorRetencion(decimal valorLitrosTotal) =>
-            valorLitrosTotal > ValorUmbralRetencionActual
+            valorLitrosTotal >= ValorUmbralRetencionActual
                 ? valorLitrosTotal * PorcentajeRetencion / 100m
                 : 0m;
 

@@ -21,7 +21,7 @@ namespace MilkRoadService
         static readonly HashSet<string> ColumnasFecha = new HashSet<string>
         {
             "FechaRecoleccion", "FechaProduccion", "PeriodoInicio", "PeriodoFin", "FechaOtorgamiento",
-            "JornadaRuta.Fecha", "ValorLitro.Fecha"
+            "JornadaRuta.Fecha"
         };
 
         readonly NpgsqlConnection conexion;

@@ -88,12 +88,24 @@ namespace MilkRoad.Tests
         }
 
         [Fact]
+        public void ElValorLitroMasNuevoDelDiaEsElDeLaRuta()
+        {
+            var ruta = Registro.Ruta("Ruta Dos Precios");
+            var dia = new DateTime(2026, 4, 1);
+            Registro.Guardar(new ValorLitro { Ruta = ruta, Fecha = dia, Valor = 1300 }, $"Ruta = {ruta.Id}");
+            Registro.Guardar(new ValorLitro { Ruta = ruta, Fecha = dia.AddHours(9), Valor = 1400 }, $"Ruta = {ruta.Id}");
+            Registro.Guardar(new ValorLitro { Ruta = ruta, Fecha = dia.AddHours(10), Valor = 1450 }, $"Ruta = {ruta.Id}");
+
+            Assert.Equal(1450m, ReciboPago.GetValorLitro(new ReciboPago { Proveedor = Registro.Proveedor(ruta, "Dora Precios") }));
+        }
+
+        [Fact]
         public void ReciboTemporalCalculaLitrosPrecioFngYRetencion()
         {
             var ahora = DateTime.Now;
             Registro.Parametro("PORFNG", "1", ahora);
             Registro.Parametro("PORRET", "2", ahora);
-            Registro.Parametro("UMBRALRET", "100000", ahora);
+            Registro.Parametro("UMBRALRET", "150000", ahora);
             Parametro.CargarParametros();
 
             var ruta = Registro.Ruta("Ruta Recibo");
@@ -112,7 +124,7 @@ namespace MilkRoad.Tests
             Assert.Equal("RUTA", recibo.TipoDefinicionValorLitro);
             Assert.Equal(150000m, recibo.ValorLitrosTotal);
             Assert.Equal(1500m, recibo.ValorFNG);
-            Assert.Equal(3000m, recibo.ValorRetencion);
+            Assert.Equal(3000m, recibo.ValorRetencion); // exactamente en el umbral
             Assert.Equal(145500m, recibo.ValorTotal);
 
             recibo.Entidad = proveedor.Entidad;
@@ -123,6 +135,7 @@ namespace MilkRoad.Tests
             var siguiente = ReciboPago.GetReciboPagoTemporal(proveedor, periodo);
             Assert.Equal(1200m, siguiente.ValorLitro);
             Assert.Equal("RECIBO", siguiente.TipoDefinicionValorLitro);
+            Assert.Equal(3600m, siguiente.ValorRetencion);
             Assert.Equal(0m, ReciboPago.GetReciboPagoTemporal(proveedor, periodo, 1).ValorRetencion);
         }
     }
