@@ -27,6 +27,15 @@ namespace MilkRoadDesktop.Vistas
 			// either copy.
 			pnlOriginal.Content = new frmPagoTransportadorFormat { PagoActual = PagoActual, EsOriginal = true };
 			pnlCopia.Content = new frmPagoTransportadorFormat { PagoActual = PagoActual, EsOriginal = false };
+			// Background priority prints both copies after their layout and render; if the user
+			// cancels, the comprobante stays on screen.
+			Dispatcher.BeginInvoke(DispatcherPriority.Background, new System.Action(() =>
+			{
+				PrintDialog printDlg = new PrintDialog();
+				printDlg.PrintTicket.PageOrientation = System.Printing.PageOrientation.Landscape;
+				if (printDlg.ShowDialog() == true)
+					printDlg.PrintVisual(pnlImpresion, "Comprobante - " + PagoActual.NombrePago);
+			}));
 		}
     }
 }
