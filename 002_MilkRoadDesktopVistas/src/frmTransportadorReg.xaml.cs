@@ -114,7 +114,7 @@ namespace MilkRoadDesktop.Vistas
             transportador.TarifaLitro = tarifaLitro;
             transportador.TarifaJornada = tarifaJornada;
             if (!string.IsNullOrWhiteSpace(pwbContrasena.Password))
-                transportador.Contraseña = pwbContrasena.Password;
+                transportador.Contraseña = Usuario.CifrarContraseña(pwbContrasena.Password);
 
             Loading.SetCargando(this, "Guardando...", null);
             var res = await Task.Run(() => BusinessService.Guardar(transportador));

@@ -25,19 +25,22 @@ namespace MilkRoadDesktop.Vistas
 
             if (!string.IsNullOrWhiteSpace(contraseñaActual))
             {
-                if (contraseñaActual == Sesion.UsuarioActual.Contraseña)
+                if (Sesion.UsuarioActual.ContraseñaValida(contraseñaActual))
                 {
                     if (!string.IsNullOrWhiteSpace(contraseñaNueva))
                     {
                         if (contraseñaNueva == contraseñaConfirmada)
                         {
-                            Sesion.UsuarioActual.Contraseña = contraseñaNueva;
+                            // La anterior vuelve a la sesión si el guardado falla.
+                            var contraseñaGuardada = Sesion.UsuarioActual.Contraseña;
+                            Sesion.UsuarioActual.Contraseña = Usuario.CifrarContraseña(contraseñaNueva);
 
                             Comando respuesta = new();
 
                             Loading.SetCargando(this, "Guardando...");
                             respuesta = await Task.Run(() => { return BusinessService.Guardar(Sesion.UsuarioActual); });
                             Loading.RemoveCargando(this);
+                            if (respuesta.TipoRespuesta != TipoRespuesta.Exito) Sesion.UsuarioActual.Contraseña = contraseñaGuardada;
 
                             switch (respuesta.TipoRespuesta)
                             {

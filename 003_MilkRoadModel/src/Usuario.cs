@@ -55,5 +55,16 @@ namespace MilkRoadModel
         /// Null means no payment exists yet for the period, which is shown as "PENDIENTE".
         /// </summary>
         public string EstadoPago { get { return PagoTransportadorPeriodo == null ? "PENDIENTE" : PagoTransportadorPeriodo.Estado; } }
+
+        /// <summary>
+        /// La contraseña se guarda como hash BCrypt, con su sal, y nunca en claro.
+        /// </summary>
+        public static string CifrarContraseña(string contraseña) => BCrypt.Net.BCrypt.HashPassword(contraseña);
+
+        /// <summary>
+        /// True si la contraseña corresponde al hash guardado en Contraseña.
+        /// </summary>
+        public bool ContraseñaValida(string contraseña) =>
+            Contraseña?.StartsWith("$2") == true && BCrypt.Net.BCrypt.Verify(contraseña, Contraseña);
     }
 }

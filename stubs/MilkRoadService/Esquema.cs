@@ -38,6 +38,13 @@ namespace MilkRoadService
                 }
                 datos.Escalar("CREATE OR REPLACE FUNCTION isnull(anyelement, anyelement) RETURNS anyelement AS 'SELECT COALESCE($1, $2)' LANGUAGE sql IMMUTABLE");
 
+                // Las contraseñas que una base anterior guardó en claro pasan a su hash.
+                foreach (var usuario in datos.Listar(typeof(Usuario), "Contraseña NOT LIKE '$2%'").ToObject<List<Usuario>>())
+                {
+                    usuario.Contraseña = Usuario.CifrarContraseña(usuario.Contraseña);
+                    datos.Guardar(usuario);
+                }
+
                 if (Convert.ToInt64(datos.Escalar("SELECT COUNT(*) FROM Usuario")) == 0)
                 {
                     var entidad = new Entidad { Nombre = "MilkRoad" };
@@ -47,7 +54,7 @@ namespace MilkRoadService
                         Entidad = entidad,
                         Nombre = "Administrador",
                         Login = "admin",
-                        Contraseña = "admin",
+                        Contraseña = Usuario.CifrarContraseña("admin"),
                         Rol = "ADMINISTRADOR",
                         Activo = true
                     });

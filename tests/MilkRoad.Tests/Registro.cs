@@ -30,7 +30,7 @@ namespace MilkRoad.Tests
         public static Usuario Transportador(string nombre, bool activo = true, Entidad entidad = null) =>
             Guardar(new Usuario
             {
-                Entidad = entidad ?? Entidad, Nombre = nombre, Login = nombre, Contraseña = "clave",
+                Entidad = entidad ?? Entidad, Nombre = nombre, Login = nombre, Contraseña = Usuario.CifrarContraseña("clave"),
                 Rol = "TRANSPORTADOR", Activo = activo, ModalidadPago = "LITROS", TarifaLitro = 100
             }, $"Login = '{nombre}'");
 

@@ -29,8 +29,9 @@ namespace MilkRoadDesktop.Servicios
         public static List<Usuario> GetTransportadorPorDocumento(string documento) =>
             WebQuery.GetWebList<Usuario>($"(Login = '{Texto(documento)}') AND (Rol = 'TRANSPORTADOR')", EntidadId);
 
+        /// <summary>La contraseña no viaja en la consulta: se compara con el hash guardado.</summary>
         public static List<Usuario> GetUsuarioLogin(string login, string contrasena) =>
-            WebQuery.GetWebList<Usuario>($"(Login = '{Texto(login)}') AND (Contraseña = '{Texto(contrasena)}') AND (Activo = 1)", null);
+            WebQuery.GetWebList<Usuario>($"(Login = '{Texto(login)}') AND (Activo = 1)", null).FindAll(u => u.ContraseñaValida(contrasena));
 
         #endregion
 
