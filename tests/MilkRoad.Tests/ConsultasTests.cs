@@ -176,12 +176,14 @@ namespace MilkRoad.Tests
             var rutaOtra = Registro.Ruta("Ruta Otra Entidad", entidad: otra);
             var proveedorOtro = Registro.Proveedor(rutaOtra, "Ivan Otra");
             var transportadorOtro = Registro.Transportador("otra.entidad", entidad: otra);
+            var recoleccionOtra = Registro.Recoleccion(proveedorOtro, new DateTime(2025, 8, 5), 20);
             var rutaPropia = Registro.Ruta("Ruta Propia");
 
             Assert.DoesNotContain(rutaOtra.Id, Ids(Consultas.GetRutas(), r => r.Id));
             Assert.DoesNotContain(proveedorOtro.Id, Ids(Consultas.GetProveedores(), p => p.Id));
             Assert.Empty(Consultas.GetProveedoresPorRuta(rutaOtra.Id));
             Assert.DoesNotContain(transportadorOtro.Id, Ids(Consultas.GetTransportadores(), u => u.Id));
+            Assert.DoesNotContain(recoleccionOtra.Id, Ids(Consultas.GetRecoleccionesPeriodo(new DateTime(2025, 8, 1), new DateTime(2025, 8, 15)), r => r.Id));
 
             Sesion.UsuarioActual = Consultas.GetUsuarioLogin("otra.entidad", "clave").Single();
             Assert.Equal(new[] { rutaOtra.Id }, Ids(Consultas.GetRutas(), r => r.Id));

@@ -127,7 +127,7 @@ namespace MilkRoadDesktop.Servicios
         #region Cálculo de Leche en Periodo
 
         public static List<Recoleccion> GetRecoleccionesPeriodo(DateTime fechaInicio, DateTime fechaFin) =>
-            WebQuery.GetWebList<Recoleccion>($"(FechaRecoleccion BETWEEN '{fechaInicio:dd/MM/yyyy}' AND '{fechaFin:dd/MM/yyyy}')", null);
+            WebQuery.GetWebList<Recoleccion>($"(FechaRecoleccion BETWEEN '{fechaInicio:dd/MM/yyyy}' AND '{fechaFin:dd/MM/yyyy}')", EntidadId);
 
         public static List<RutaProduccion> GetProduccionPorRutaPeriodo(string rutaId, DateTime fechaInicio, DateTime fechaFin) =>
             WebQuery.GetWebList<RutaProduccion>($"(Ruta = {rutaId}) AND " + $"(FechaProduccion BETWEEN '{fechaInicio:dd/MM/yyyy}' AND '{fechaFin:dd/MM/yyyy}')", null);
