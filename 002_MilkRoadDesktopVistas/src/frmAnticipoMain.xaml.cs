@@ -143,6 +143,8 @@ namespace MilkRoadDesktop.Vistas
             Loading.SetCargando(this, "Cancelando...");
             var comando = await Task.Run(() => BusinessService.Guardar<Anticipo>(anticipo));
             Loading.RemoveCargando(this);
+            // Sin guardar, el anticipo sigue ACTIVO.
+            if (comando.TipoRespuesta != TipoRespuesta.Exito) anticipo.Estado = "ACTIVO";
 
             switch (comando.TipoRespuesta)
             {
@@ -152,6 +154,9 @@ namespace MilkRoadDesktop.Vistas
                     break;
                 case TipoRespuesta.ErrorInterno:
                     Mensaje.Show(comando.Error, "Error Interno");
+                    break;
+                case TipoRespuesta.DatosInvalidos:
+                    Mensaje.Show(comando.Error, "Datos Inválidos");
                     break;
             }
         }

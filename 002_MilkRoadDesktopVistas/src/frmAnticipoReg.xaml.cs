@@ -407,17 +407,19 @@ namespace MilkRoadDesktop.Vistas {
                 return;
             }
 
-            AnticipoActual = anticipo;
             Loading.SetCargando(this, "Guardando...", null);
 
             Comando respuesta = await Task.Run(() =>
-                BusinessService.GuardarAnticipoConCuotas(AnticipoActual, ListaCuotas.ToList())
+                BusinessService.GuardarAnticipoConCuotas(anticipo, ListaCuotas.ToList())
             );
 
             Loading.RemoveCargando(this);
 
             switch (respuesta.TipoRespuesta) {
                 case TipoRespuesta.Exito:
+                    // Solo un anticipo guardado deja de ser nuevo; con un error el formulario sigue
+                    // registrando uno nuevo.
+                    AnticipoActual = anticipo;
                     Mensaje.Show("Anticipo registrado correctamente.");
                     Wind.Close(AnticipoActual, this);
                     break;
