@@ -253,8 +253,8 @@ namespace MilkRoadDesktop.Vistas
                 diasDetalle = resultado.Dias;
             }
 
-            // When nothing is computed, txbValorBase keeps whatever it already held; only the day
-            // list is hidden.
+            // When nothing is computed, txbValorBase shows 0, so no amount from a previous driver
+            // stays in it, and the day list is hidden.
             if (valorBase > 0)
             {
                 txbValorBase.Text = valorBase.ToString("F2");
@@ -263,6 +263,7 @@ namespace MilkRoadDesktop.Vistas
             }
             else
             {
+                txbValorBase.Text = valorBase.ToString("F2");
                 lstDiasDetalle.Visibility = Visibility.Collapsed;
             }
         }

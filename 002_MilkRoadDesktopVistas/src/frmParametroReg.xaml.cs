@@ -60,27 +60,28 @@ namespace MilkRoadDesktop.Vistas
             var Fecha = TimeHelper.GetServerDateTime();
             ListaParametrosActual = new List<Parametro>();
 
-            decimal UmbralRet = default(decimal);
-            // If the text is empty or cannot be converted, the exception is swallowed and the
-            // value is saved as 0. The same applies to the four rate fields below.
+            decimal? UmbralRet = null;
+            // If the text is empty or cannot be converted, the value stays empty and Verificar
+            // rejects the save, so the stored value is kept. The same applies to the four rate
+            // fields below.
             try { UmbralRet = Convert.ToDecimal(txbUmbralRetencion.Text.Replace(',', '.').Trim()); } catch { }
-            ListaParametrosActual.Add(new Parametro { Codigo = "UMBRALRET", Valor = UmbralRet.ToString() });
+            ListaParametrosActual.Add(new Parametro { Codigo = "UMBRALRET", Valor = UmbralRet?.ToString() });
 
-            decimal PorRet = default(decimal);
+            decimal? PorRet = null;
             try { PorRet = Convert.ToDecimal(txbPorcentajeRetencion.Text.Replace(',', '.').Trim()); } catch { }
-            ListaParametrosActual.Add(new Parametro { Codigo = "PORRET", Valor = PorRet.ToString() });
+            ListaParametrosActual.Add(new Parametro { Codigo = "PORRET", Valor = PorRet?.ToString() });
 
-            decimal PorFNG = default(decimal);
+            decimal? PorFNG = null;
             try { PorFNG = Convert.ToDecimal(txbPorcentajeFNG.Text.Replace(',', '.').Trim()); } catch { }
-            ListaParametrosActual.Add(new Parametro { Codigo = "PORFNG", Valor = PorFNG.ToString() });
+            ListaParametrosActual.Add(new Parametro { Codigo = "PORFNG", Valor = PorFNG?.ToString() });
 
-            decimal PorRetFuente = default(decimal);
+            decimal? PorRetFuente = null;
             try { PorRetFuente = Convert.ToDecimal(txbPorRetFuente.Text.Replace(',', '.').Trim()); } catch { }
-            ListaParametrosActual.Add(new Parametro { Codigo = "PORRETFUENTE", Valor = PorRetFuente.ToString() });
+            ListaParametrosActual.Add(new Parametro { Codigo = "PORRETFUENTE", Valor = PorRetFuente?.ToString() });
 
-            decimal PorReteica = default(decimal);
+            decimal? PorReteica = null;
             try { PorReteica = Convert.ToDecimal(txbPorReteica.Text.Replace(',', '.').Trim()); } catch { }
-            ListaParametrosActual.Add(new Parametro { Codigo = "PORRETICA", Valor = PorReteica.ToString() });
+            ListaParametrosActual.Add(new Parametro { Codigo = "PORRETICA", Valor = PorReteica?.ToString() });
 
             ListaParametrosActual.Add(new Parametro { Codigo = "RECIBO_HEADER_L1", Valor = txbHeaderL1.Text.Trim() });
             ListaParametrosActual.Add(new Parametro { Codigo = "RECIBO_HEADER_L2", Valor = txbHeaderL2.Text.Trim() });

@@ -55,14 +55,14 @@ namespace MilkRoadDesktop.Vistas
         {
             try
             {
-                // Empty or unparsable text shows a message and leaves 0 litres, and the save still
-                // goes ahead.
+                // Empty or unparsable text shows a message and gives null, so nothing is saved and
+                // a loaded entry keeps its litres.
                 RecoleccionActual.CantidadLitros = Convert.ToDecimal(txbCantidadLitros.Text.Replace(',', '.').Trim());
             }
             catch
             {
                 AlveRen.WPF.Mensaje.Show("La cantidad de litros debe ser un numero", "Datos Inválidos");
-                RecoleccionActual.CantidadLitros = 0;
+                return null;
             }
             RecoleccionActual.Estado = "CONFIRMADO";
             RecoleccionActual.Responsable = Sesion.UsuarioActual;
@@ -100,7 +100,7 @@ namespace MilkRoadDesktop.Vistas
 
         private async void btnGuardar_Click(object sender, RoutedEventArgs e)
         {
-            RecoleccionActual = GetObjeto();
+            if (GetObjeto() == null) return;
             Comando Comando = new Comando(null);
             Loading.SetCargando(this, "Guardando...");
             Comando = await Task.Run(() => MilkRoadModel.BusinessService.Guardar(RecoleccionActual));
