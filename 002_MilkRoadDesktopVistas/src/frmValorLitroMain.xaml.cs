@@ -72,7 +72,8 @@ namespace MilkRoadDesktop.Vistas
 
             if (periodo != null)
             {
-                // A selection change that arrives while a load is running is ignored, not queued.
+                // A selection change that arrives while a load is running does not start a second
+                // load; the running one loads again when it ends if the selection changed.
                 if (!estaCargando)
                 {
                     estaCargando = true;
@@ -124,6 +125,7 @@ namespace MilkRoadDesktop.Vistas
                     gridValores.ItemsSource = ListaValores;
 
                     estaCargando = false;
+                    if (cbxRuta.SelectedItem != ruta || cbxPeriodo.SelectedItem != periodo) await CargarValores();
                 }
             }
             else
