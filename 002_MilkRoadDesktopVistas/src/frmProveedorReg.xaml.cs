@@ -74,7 +74,10 @@ namespace MilkRoadDesktop.Vistas
             });
 
             Loading.RemoveCargando(this);
+            // The new list holds new objects, so the chosen route is selected again by its Id.
+            object rutaElegida = cbxRuta.SelectedValue;
             cbxRuta.ItemsSource = rutas;
+            cbxRuta.SelectedValue = rutaElegida;
         }
 
         public Proveedor GetObjeto()

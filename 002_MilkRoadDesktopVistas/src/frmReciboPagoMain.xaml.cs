@@ -261,7 +261,7 @@ namespace MilkRoadDesktop.Vistas
 
             if (save.ShowDialog().Value)
             {
-                var package = new ExcelPackage();
+                using var package = new ExcelPackage();
 
                 this.SetCargando("Generando Reporte...");
                 List<Recoleccion> recolecciones = await Task.Run(() => Consultas.GetRecoleccionesPeriodo(PeriodoActual.FechaInicio, PeriodoActual.FechaFin));

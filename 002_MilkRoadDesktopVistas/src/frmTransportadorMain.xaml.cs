@@ -103,7 +103,7 @@ namespace MilkRoadDesktop.Vistas
             GestionarObjeto(transportador);
         }
 
-        private void GestionarObjeto(Usuario transportador)
+        private async void GestionarObjeto(Usuario transportador)
         {
             frmTransportadorReg frm = new frmTransportadorReg
             {
@@ -112,13 +112,13 @@ namespace MilkRoadDesktop.Vistas
             // Reload only when the dialog returns a result; the current filter text is reapplied
             // after the reload.
             var resultado = Wind.Mostrar(frm, "Editar Transportador: " + transportador.Nombre, this, 500, 600, false, false, false);
-            if (resultado != null) ConsultarObjetos();
+            if (resultado != null) await ConsultarObjetos();
         }
 
-        private void BtnCrear_Click(object sender, RoutedEventArgs e)
+        private async void BtnCrear_Click(object sender, RoutedEventArgs e)
         {
             var resultado = Wind.Mostrar(new frmTransportadorReg(), "Nuevo Transportador", this, 500, 600, false, false, false);
-            if (resultado != null) ConsultarObjetos();
+            if (resultado != null) await ConsultarObjetos();
         }
     }
 }
