@@ -71,6 +71,8 @@ namespace AlveRen.WPF
         /// </summary>
         int cantFallas = 0;
         bool mouseAdentro = false;
+        static bool duracionToolTip = false;
+        bool tradeMarkGrande = false;
 
 
         /// <summary>
@@ -132,9 +134,13 @@ namespace AlveRen.WPF
 
             if (DesignerProperties.GetIsInDesignMode(this)) return;
 
-            // Overriding metadata twice for the same type throws, so this line relies on the
-            // control loading once per process.
-            ToolTipService.ShowDurationProperty.OverrideMetadata(typeof(DependencyObject), new FrameworkPropertyMetadata(Int32.MaxValue));
+            // Overriding metadata twice for the same type throws, so it is done only on the first
+            // load in the process.
+            if (!duracionToolTip)
+            {
+                ToolTipService.ShowDurationProperty.OverrideMetadata(typeof(DependencyObject), new FrameworkPropertyMetadata(Int32.MaxValue));
+                duracionToolTip = true;
+            }
 
             // Each pass waits 500 ms plus the ping time; both run on pool threads so the UI thread
             // stays free between updates.
@@ -381,10 +387,11 @@ namespace AlveRen.WPF
 
         /// <summary>
         /// When hiding, visibility is set to Hidden only after the fade duration, so the fade is
-        /// seen before the panel disappears.
+        /// seen before the panel disappears, and only if no expand came in the meantime.
         /// </summary>
         private async void AnimateTradeMark(bool grande, TimeSpan duration)
         {
+            tradeMarkGrande = grande;
             if (TrademarkVisible)
             {
                 imgSmall.Visibility = Visibility.Visible;
@@ -398,7 +405,7 @@ namespace AlveRen.WPF
                 if (!grande)
                 {
                     await Task.Run(() => System.Threading.Thread.Sleep(duration));
-                    pnlTradeMark.Visibility = Visibility.Hidden;
+                    if (!tradeMarkGrande) pnlTradeMark.Visibility = Visibility.Hidden;
                 }
             }
             else

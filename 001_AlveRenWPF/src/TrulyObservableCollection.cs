@@ -23,7 +23,7 @@ namespace AlveRen.WPF
 
         /// <summary>
         /// Keeps a PropertyChanged handler on every member so item edits reach collection
-        /// listeners. Clear raises Reset with no OldItems, so cleared items keep their handler.
+        /// listeners. Clear raises Reset with no OldItems, so ClearItems unhooks them first.
         /// </summary>
         private void TrulyObservableCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -41,6 +41,12 @@ namespace AlveRen.WPF
                     (item as INotifyPropertyChanged).PropertyChanged -= new PropertyChangedEventHandler(item_PropertyChanged);
                 }
             }
+        }
+
+        protected override void ClearItems()
+        {
+            foreach (T item in this) item.PropertyChanged -= item_PropertyChanged;
+            base.ClearItems();
         }
 
         /// <summary>
