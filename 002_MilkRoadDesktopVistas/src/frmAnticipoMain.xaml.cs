@@ -15,6 +15,7 @@ namespace MilkRoadDesktop.Vistas
     {
         private List<Anticipo> ListaAnticipos = new List<Anticipo>();
         private bool _isLoaded = false;
+        private string filtroActual;
 
         public frmAnticipoMain()
         {
@@ -56,7 +57,8 @@ namespace MilkRoadDesktop.Vistas
             if (!string.IsNullOrWhiteSpace(estado))
                 filtro += (string.IsNullOrWhiteSpace(filtro) ? "" : " AND ") + "(Estado = '" + estado + "')";
 
-            ListaAnticipos = await Task.Run(() => Consultas.GetAnticipos(filtro));
+            filtroActual = filtro;
+            var anticipos = await Task.Run(() => Consultas.GetAnticipos(filtro));
 
             // Obtener cuotas pendientes
             var todosDetalles = await Task.Run(() => Consultas.GetCuotasPendientesEntidad());
@@ -65,6 +67,9 @@ namespace MilkRoadDesktop.Vistas
             var proveedores = await Task.Run(() => Consultas.GetProveedores(null));
             var transportadores = await Task.Run(() => Consultas.GetTransportadores());
 
+            // A load whose filters changed while it ran is dropped; the newer load fills the grid.
+            if (filtro != filtroActual) return;
+            ListaAnticipos = anticipos;
             foreach (var a in ListaAnticipos)
             {
                 // Pending installments are fetched once for all advances and then counted per
