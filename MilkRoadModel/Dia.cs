@@ -63,12 +63,9 @@ namespace MilkRoadModel
             // starts at midnight of the period end or at today's time.
             while (fi.Date >= FechaInicio)
             {
-                bool Continue = true;
                 // Once the cap is hit the loop still runs to the period start; it only stops
                 // adding days.
-                if (cantDays > 0 && Dias.Count >= cantDays) Continue = false;
-
-                if (Continue)
+                if (cantDays <= 0 || Dias.Count < cantDays)
                 {
                     Dias.Add(new Dia()
                     {

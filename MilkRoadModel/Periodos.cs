@@ -30,8 +30,6 @@ namespace MilkRoadModel
             DateTime FechaActual = TimeHelper.GetServerDateTime();
 
             DateTime FechaInicio = new DateTime(año, 1, 1);
-            // Last day of the year, 31 December. It is computed but never read below.
-            DateTime FechaFin = new DateTime(año, 1, 1).AddYears(1).AddDays(-1);
 
             DateTime FechaProceso = FechaInicio;
 
