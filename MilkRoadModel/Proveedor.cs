@@ -66,7 +66,7 @@ namespace MilkRoadModel
         public string Id { get; set; }
         public string Nombre { get; set; }
 
-        public static List<TipoDocumento> GetTiposContacto()
+        public static List<TipoDocumento> GetTiposDocumento()
         {
             var lista = new List<TipoDocumento>();
 

@@ -33,7 +33,7 @@ namespace MilkRoadDesktop.Vistas
         {
             Loading.SetCargando(this, "Cargando...");
 
-            List<TipoDocumento> tiposDocumento = TipoDocumento.GetTiposContacto();
+            List<TipoDocumento> tiposDocumento = TipoDocumento.GetTiposDocumento();
 
             List<Ruta> rutas = await Task.Run(() =>
             {
