@@ -153,8 +153,8 @@ namespace AlveRen.WPF
                 // A null reply means Send threw a PingException, and it counts as a failure.
                 if (ping != null) HayInternet = ping.Status == IPStatus.Success;
 
-                // The thresholds are checked in order and later ones overwrite earlier ones: 150
-                // ms gives Buena, 300 Aceptable, 500 Mala, 700 Muy Mala.
+                // The thresholds are checked in order and later ones overwrite earlier ones: under
+                // 200 ms gives Buena, 200 Aceptable, over 400 Mala, over 600 Muy Mala.
                 if (HayInternet)
                 {
                     cantFallas = 0;
@@ -206,7 +206,6 @@ namespace AlveRen.WPF
         /// </summary>
         public static PingReply PingHost(string nameOrAddress)
         {
-            bool pingable = false;
             Ping pinger = null;
             PingReply reply = null;
             try
@@ -215,7 +214,6 @@ namespace AlveRen.WPF
                 // Send blocks until a reply or the default timeout, so callers run it off the UI
                 // thread.
                 reply = pinger.Send(nameOrAddress);
-                pingable = reply.Status == IPStatus.Success;
             }
             catch (PingException)
             {

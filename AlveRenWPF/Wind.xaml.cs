@@ -102,17 +102,14 @@ namespace AlveRen.WPF
             // throw.
             if (ventana.ParentAct != null)
             {
-                FrameworkElement uc2 = new FrameworkElement();
                 try
                 {
                     UserControl uc = (UserControl)ventana.ParentAct;
-                    uc2 = uc;
                     ventana.ColorFondo = uc.Background;
                 }
                 catch
                 {
                     Window win = (Window)ventana.ParentAct;
-                    uc2 = win;
                     ventana.ColorFondo = win.Background;
                 }
             }
