@@ -377,7 +377,7 @@ namespace MilkRoadDesktop.Vistas {
 
             Anticipo anticipo = GetObjeto();
 
-            // 1. Validaciones del modelo.
+            // Validaciones del modelo.
             Comando respuestaVal = anticipo.Verificar();
             if (respuestaVal.TipoRespuesta != TipoRespuesta.Exito) {
                 Mensaje.Show(respuestaVal.Error, "Datos Inválidos");

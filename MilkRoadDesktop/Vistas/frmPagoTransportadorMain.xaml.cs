@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using MilkRoadModel;
 using System;
 using System.Collections.Generic;
@@ -57,10 +56,9 @@ namespace MilkRoadDesktop.Vistas
                 return;
 
             Loading.SetCargando(this, "Cargando...");
-            var aux = await Task.Run(() => {
+            ListaTransportadores = await Task.Run(() => {
                 return MilkRoadDesktop.Servicios.Consultas.GetTransportadores();
             });
-            ListaTransportadores = aux;
 
             var pagos = await Task.Run(() => {
                 return MilkRoadDesktop.Servicios.Consultas.GetPagosTransportadorPeriodo(PeriodoActual.FechaInicio, PeriodoActual.FechaFin);

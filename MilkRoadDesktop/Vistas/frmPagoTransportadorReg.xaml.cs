@@ -240,7 +240,7 @@ namespace MilkRoadDesktop.Vistas
                         .ToList();
                     return new ResultadoCalculoPago
                     {
-                        Total = (decimal)dias.Count,
+                        Total = dias.Count,
                         Dias = dias.Select(d => new DetalleDiaPago
                         {
                             Fecha = d.ToString("dd/MM"),

@@ -85,7 +85,7 @@ namespace MilkRoadDesktop.Vistas
                     var Anticipos = (from ant in AnticiposPendientes group ant by ant.Anticipo.Id);
                     foreach (var anticipo in Anticipos)
                     {
-                        AnticipoDetalle? ant = anticipo.OrderBy(d => d.NumeroCuota).FirstOrDefault();
+                        AnticipoDetalle ant = anticipo.OrderBy(d => d.NumeroCuota).FirstOrDefault();
                         if (ant != null)
                         {
                             ant.Seleccionado = true;
@@ -326,7 +326,7 @@ namespace MilkRoadDesktop.Vistas
         {
             try
             {
-                string? directorio = System.IO.Path.GetDirectoryName(path);
+                string directorio = System.IO.Path.GetDirectoryName(path);
                 if (directorio != null && !System.IO.Directory.Exists(directorio))
                 {
                     System.IO.Directory.CreateDirectory(directorio);
