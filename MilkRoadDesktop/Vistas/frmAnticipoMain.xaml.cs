@@ -98,8 +98,8 @@ namespace MilkRoadDesktop.Vistas
         private async void BtnNuevo_Click(object sender, RoutedEventArgs e)
         {
             // The list is reloaded only when the dialog returns a result.
-            var frm = Wind.Mostrar(new frmAnticipoReg(), "Nuevo Anticipo", this, 600, 900);
-            if (frm != null)
+            var resultado = Wind.Mostrar(new frmAnticipoReg(), "Nuevo Anticipo", this, 600, 900);
+            if (resultado != null)
             {
                 await CargarAnticipos();
             }

@@ -33,7 +33,6 @@ namespace MilkRoadDesktop.Vistas
 
         private void ItmLista_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Proveedor o = (Proveedor)((MaterialDesignThemes.Wpf.Card)sender).Tag;
             lstObjetos.SelectedIndex = -1;
         }
 
@@ -134,8 +133,8 @@ namespace MilkRoadDesktop.Vistas
         private void btnGuardar_Click(object sender, RoutedEventArgs e)
         {
             pnlPrincipal.IsRightDrawerOpen = false;
-            Proveedor cuenta = (Proveedor)pnlCuenta.Tag;
-            GestionarObjeto(cuenta);
+            Proveedor proveedor = (Proveedor)pnlCuenta.Tag;
+            GestionarObjeto(proveedor);
         }
 
         private void GestionarObjeto(Proveedor proveedor)

@@ -124,13 +124,12 @@ namespace MilkRoadDesktop.Vistas
         /// <param name="e"></param>
         private async void BtnValorLitroRuta_Click(object sender, RoutedEventArgs e)
         {
-            Ruta Ruta = ProveedorActual.Ruta;
-            frmValorLitroReg frmValorLitroReg = new frmValorLitroReg()
+            frmValorLitroReg frm = new frmValorLitroReg()
             {
-                RutaActual = Ruta
+                RutaActual = ProveedorActual.Ruta
             };
 
-            object retorno = Wind.Mostrar(frmValorLitroReg, "Establecer precio a Ruta", this, 250, 300, false, false, false);
+            object retorno = Wind.Mostrar(frm, "Establecer precio a Ruta", this, 250, 300, false, false, false);
             // Only a non-null result reloads. Clearing the receipt makes CargarReciboPago fetch it
             // again instead of only redrawing the old values.
             if (retorno != null)

@@ -48,8 +48,7 @@ namespace MilkRoadDesktop.Vistas
             {
                 //Rutas
                 this.SetCargando();
-                var tRutas = Task.Run(() => Consultas.GetRutas());
-                ListaRutas = await tRutas;
+                ListaRutas = await Task.Run(() => Consultas.GetRutas());
 
                 //Periodos
                 var periodosAnt = await Task.Run(() => Periodo.GetPeriodosPorAño(DateTime.Now.Year - 1, TipoPeriodo.Quincena));
@@ -179,8 +178,8 @@ namespace MilkRoadDesktop.Vistas
         {
             pnlPrincipal.IsRightDrawerOpen = false;
             // The Tag was set to the clicked supplier when the drawer was opened.
-            Proveedor recolector = (Proveedor)pnlDerecha.Tag;
-            GestionarObjeto(recolector);
+            Proveedor proveedor = (Proveedor)pnlDerecha.Tag;
+            GestionarObjeto(proveedor);
         }
 
         private async void GestionarObjeto(Proveedor proveedor)
@@ -229,9 +228,9 @@ namespace MilkRoadDesktop.Vistas
                 DependencyObject dependencyObject = this.lstPeriodos.ItemContainerGenerator.ContainerFromIndex(count);
                 if (dependencyObject != null)
                 {
-                    var tipo = (Control)Controller.FindVisualChild<Card>(dependencyObject);
-                    tipo.Background = (System.Windows.Media.Brush)FindResource("MaterialDesignPaper");
-                    tipo.Foreground = (System.Windows.Media.Brush)FindResource("MaterialDesignBody");
+                    var cardPeriodo = Controller.FindVisualChild<Card>(dependencyObject);
+                    cardPeriodo.Background = (System.Windows.Media.Brush)FindResource("MaterialDesignPaper");
+                    cardPeriodo.Foreground = (System.Windows.Media.Brush)FindResource("MaterialDesignBody");
                 }
             }
 

@@ -47,8 +47,7 @@ namespace MilkRoadDesktop.Vistas
                 dias = await Task.Run(()=> Dia.GetUltimosNDias(30));
             else
                 dias = await Task.Run(()=> Dia.GetUltimosNDias(7));
-            var transportadores = await Task.Run(() => Consultas.GetTransportadoresActivos());
-            Transportadores = transportadores;
+            Transportadores = await Task.Run(() => Consultas.GetTransportadoresActivos());
 
             Loading.RemoveCargando(this);
 
@@ -141,22 +140,22 @@ namespace MilkRoadDesktop.Vistas
             // LimpiarProveedor disables it again.
             pnlProveedores.IsEnabled = true;
             lstProveedores.ItemsSource = proveedores;
-            // produccion holds the sum of the supplier litres recorded for the route and day, and
-            // is shown as "Recolectado". cantidad holds the route's production litres, and stays 0
-            // when no production row exists.
-            var produccion = recolecciones.Sum(r => r.CantidadLitros);
-            var cantidad   = 0m;
-            if (RutaProduccionActual != null)  cantidad = RutaProduccionActual.CantidadLitros;
+            // recolectado is the sum of the supplier litres recorded for the route and day.
+            // produccion holds the route's production litres, and stays 0 when no production row
+            // exists.
+            var recolectado = recolecciones.Sum(r => r.CantidadLitros);
+            var produccion  = 0m;
+            if (RutaProduccionActual != null)  produccion = RutaProduccionActual.CantidadLitros;
             // Difference is production minus collected. For example, 1,000 − 950 = 50 shows green,
             // and 1,000 − 1,020 = −20 shows red. Zero counts as green.
-            var diferencia = cantidad - produccion;
+            var diferencia = produccion - recolectado;
             if (diferencia >= 0)
                 lbLitrosDiferencia.Foreground = System.Windows.Media.Brushes.Green;
             else
                 lbLitrosDiferencia.Foreground = System.Windows.Media.Brushes.Red;
 
-            lbLitrosRecolectados.Text = produccion.ToString("#,##0.00");
-            lbLitrosProduccion.Text   = cantidad.ToString("#,##0.00");
+            lbLitrosRecolectados.Text = recolectado.ToString("#,##0.00");
+            lbLitrosProduccion.Text   = produccion.ToString("#,##0.00");
             lbLitrosDiferencia.Text   = diferencia.ToString("#,##0.00");
         }
 
@@ -169,7 +168,7 @@ namespace MilkRoadDesktop.Vistas
                 var item = lstDias.ItemContainerGenerator.ContainerFromIndex(i);
                 if (item != null)
                 {
-                    var    card = (Card)Controller.FindVisualChild<Card>(item);
+                    var    card = Controller.FindVisualChild<Card>(item);
                     card.Background = (SolidColorBrush)FindResource("MaterialDesignPaper");
                     card.Foreground = (SolidColorBrush)FindResource("MaterialDesignBody");
                 }
@@ -180,8 +179,7 @@ namespace MilkRoadDesktop.Vistas
             c.Foreground = (SolidColorBrush)FindResource("SecondaryHueMidForegroundBrush");
 
 
-            var    diaActual  = (Dia)c.Tag;
-            DiaActual = diaActual;
+            DiaActual = (Dia)c.Tag;
             // Clears routes and suppliers before loading, so the previous day's figures are never
             // shown against the new day.
             LimpiarRuta();
@@ -197,7 +195,7 @@ namespace MilkRoadDesktop.Vistas
                 var item = lstRutas.ItemContainerGenerator.ContainerFromIndex(i);
                 if (item != null)
                 {
-                    var    card = (Card)Controller.FindVisualChild<Card>(item);
+                    var    card = Controller.FindVisualChild<Card>(item);
 
                     card.Background = (SolidColorBrush)FindResource("MaterialDesignPaper");
                     card.Foreground = (SolidColorBrush)FindResource("MaterialDesignBody");
@@ -209,8 +207,7 @@ namespace MilkRoadDesktop.Vistas
             c.Foreground = (SolidColorBrush)FindResource("SecondaryHueMidForegroundBrush");
 
 
-            var    rutaActual  = (Ruta)c.Tag;
-            RutaActual = rutaActual;
+            RutaActual = (Ruta)c.Tag;
             // LimpiarProveedor also resets RutaProduccionActual and JornadaRutaActual. Without
             // this, the editors could receive the previous route's rows while the new route is
             // still loading.
